@@ -1,0 +1,81 @@
+using System;
+using Newtonsoft.Json;
+using PCLStorage;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace Elnera
+{
+    public class SaveSettings
+    {
+        /// <summary>
+        /// The method returns void, so callers cannot await the write or catch its errors.
+        /// </summary>
+        public async void SaveUserLogins(PersistedSetting settings)
+        {
+            try
+            {
+                // Only name and value are copied, so the file always holds internal_id 0.
+                var dateFile = new PersistedSetting();
+                // A setting with no name writes nothing.
+                if (settings.name != null)
+                {
+                    dateFile.name = settings.name;
+                    dateFile.value = settings.value;
+                    var rootPath = DependencyService.Get<ISaveAndLoad>().GetRootPath();
+                    var rootfolder = FileSystem.Current.GetFolderFromPathAsync(rootPath).Result;
+                    var folder = await rootfolder.CreateFolderAsync("BookFolder", CreationCollisionOption.OpenIfExists);
+                    // ReplaceExisting keeps one setting in the file, and each save overwrites the
+                    // last.
+                    var file = await folder.CreateFileAsync("userlogins.txt", CreationCollisionOption.ReplaceExisting);
+                    var content = JsonConvert.SerializeObject(dateFile);
+                    await file.WriteAllTextAsync(content);
+                }
+               
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// A missing file or any error gives an empty PersistedSetting with a null name and value.
+        /// </summary>
+        public  async Task<PersistedSetting> GetUserLogings()
+        {
+            var dateFile = new PersistedSetting();
+            try
+            {
+                var rootPath = DependencyService.Get<ISaveAndLoad>().GetRootPath();
+                var rootfolder = FileSystem.Current.GetFolderFromPathAsync(rootPath).Result;
+                // OpenIfExists creates BookFolder on the first read so the existence check has a
+                // folder to search.
+                var folder = await rootfolder.CreateFolderAsync("BookFolder", CreationCollisionOption.OpenIfExists);
+                var existsResult = await folder.CheckExistsAsync("userlogins.txt");
+                switch (existsResult)
+                {
+                    case ExistenceCheckResult.FileExists:
+                        {
+                            var file = await folder.GetFileAsync("userlogins.txt");
+                            var content = file.ReadAllTextAsync().Result;
+                            dateFile = JsonConvert.DeserializeObject<PersistedSetting>(content);
+                            break;
+                        }
+                    case ExistenceCheckResult.NotFound:
+                        {
+                            dateFile = new PersistedSetting();
+                            break;
+                        }
+                }
+                
+            }
+            catch (Exception)
+            {
+                dateFile = new PersistedSetting();
+            }
+            return dateFile;
+        }
+    }
+}
