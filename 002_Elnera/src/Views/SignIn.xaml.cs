@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Elnera.Views;
 using Elnera.ViewModels;
 using Elnera.Models;
-using Elnera.Helpers;
 using Plugin.Connectivity;
 using Xamarin.Forms.Xaml;
 

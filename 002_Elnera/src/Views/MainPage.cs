@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace Elnera.Views
+{
+    /// <summary>
+    /// A master-detail main page; Book.DownloadBook pushes onto its Detail.
+    /// </summary>
+    public class MainPage : MasterDetailPage
+    {
+    }
+}
