@@ -5,8 +5,9 @@ using Elnera.Droid.ViewRenderer;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using Android.Support.V4.App;
+using WebView = Android.Webkit.WebView;
 
+[assembly: ExportRenderer(typeof(Elnera.CustomControls.HybridEpubView), typeof(HybridEpubViewRenderer))]
 namespace Elnera.Droid.ViewRenderer
 {
     public class HybridEpubViewRenderer : ViewRenderer<Elnera.CustomControls.HybridEpubView, WebView>

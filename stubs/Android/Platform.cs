@@ -1,0 +1,171 @@
+// Stand-in for Xamarin.Forms.Platform.Android: Forms.Init sets up the stand-in device's platform
+// services and registrations, and the activity's LoadApplication shows the app's pages: it prints a
+// line for each page shown, sends it Appearing, and creates the registered renderer of each element
+// on it. Alerts are printed with their buttons; the user, not the device, answers them.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.OS;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+
+namespace Xamarin.Forms
+{
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : HandlerAttribute
+    {
+        public ExportRendererAttribute(Type handler, Type target) : base(handler, target)
+        {
+        }
+    }
+
+    public static class Forms
+    {
+        public static Context Context { get; private set; }
+
+        public static void Init(Context activity, Bundle bundle)
+        {
+            Context = activity;
+            // Android gives each app an existing files folder.
+            Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? "/", "Documents"));
+            Device.PlatformServices = new DevicePlatformServices();
+            DependencyService.Register<ISystemResourcesProvider, DeviceResourcesProvider>();
+            Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
+        }
+
+        class DeviceResourcesProvider : ISystemResourcesProvider
+        {
+            public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+        }
+
+        class DevicePlatformServices : IPlatformServices
+        {
+            public bool IsInvokeRequired => false;
+            public OSAppTheme RequestedTheme => OSAppTheme.Light;
+            public string RuntimePlatform => Device.Android;
+
+            public void BeginInvokeOnMainThread(Action action) => action();
+            public Ticker CreateTicker() => new DeviceTicker();
+            public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+            public string GetHash(string input) => GetMD5Hash(input);
+
+            public string GetMD5Hash(string input)
+            {
+                using (var md5 = MD5.Create())
+                {
+                    return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
+                }
+            }
+
+            public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => 14;
+            public Color GetNamedColor(string name) => Color.Default;
+            public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new System.Net.Http.HttpClient().GetStreamAsync(uri);
+            public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+            public void OpenUriAction(Uri uri) => Console.WriteLine("[device] open " + uri);
+            public void QuitApplication() { }
+            public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest();
+
+            public void StartTimer(TimeSpan interval, Func<bool> callback)
+            {
+                Timer timer = null;
+                timer = new Timer(_ => { if (!callback()) timer.Dispose(); }, null, interval, interval);
+            }
+        }
+
+        class DeviceTicker : Ticker
+        {
+            protected override void EnableTimer() { }
+            protected override void DisableTimer() { }
+        }
+    }
+}
+
+namespace Xamarin.Forms.Platform.Android
+{
+    public interface IVisualElementRenderer
+    {
+        void SetElement(VisualElement element);
+    }
+
+    public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
+    {
+        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
+        {
+            OldElement = oldElement;
+            NewElement = newElement;
+        }
+
+        public TElement OldElement { get; }
+        public TElement NewElement { get; }
+    }
+
+    public abstract class ViewRenderer<TView, TNativeView> : IVisualElementRenderer where TView : View where TNativeView : class
+    {
+        protected ViewRenderer(Context context)
+        {
+        }
+
+        public TView Element { get; private set; }
+        public TNativeView Control { get; private set; }
+        public global::Android.Content.Res.Resources Resources { get; } = new global::Android.Content.Res.Resources();
+
+        public void SetElement(VisualElement element)
+        {
+            var oldElement = Element;
+            Element = (TView)element;
+            OnElementChanged(new ElementChangedEventArgs<TView>(oldElement, Element));
+        }
+
+        protected void SetNativeControl(TNativeView control) => Control = control;
+
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TView> e)
+        {
+        }
+    }
+
+    public class FormsAppCompatActivity : Context
+    {
+        protected virtual void OnCreate(Bundle bundle)
+        {
+        }
+
+        protected void LoadApplication(Application application)
+        {
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) =>
+                Console.WriteLine("[alert] " + alert.Title + ": " + alert.Message + " [" + string.Join("] [", new[] { alert.Accept, alert.Cancel }.Where(b => b != null)) + "]"));
+            application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) Show(application.MainPage); };
+            application.ModalPushed += (s, e) => Show(e.Modal);
+            Show(application.MainPage);
+        }
+
+        static void Show(Page page)
+        {
+            if (page is NavigationPage navigationPage)
+            {
+                navigationPage.Pushed += (s, e) => Show(e.Page);
+                page = navigationPage.CurrentPage;
+            }
+            Console.WriteLine("[device] shown: " + page.GetType().Name);
+            page.SendAppearing();
+            CreateRenderers(page);
+        }
+
+        static void CreateRenderers(Element element)
+        {
+            if (element is VisualElement visual && Registrar.Registered.GetHandlerType(element.GetType()) is Type rendererType)
+            {
+                ((IVisualElementRenderer)Activator.CreateInstance(rendererType, Forms.Context)).SetElement(visual);
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren)
+            {
+                CreateRenderers(child);
+            }
+        }
+    }
+}
