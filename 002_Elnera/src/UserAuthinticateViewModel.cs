@@ -150,7 +150,6 @@ namespace Elnera
                 }
                 else if (CrossConnectivity.Current.IsConnected == false)
                 {
-                    ErrorMessage = "Invalid username or password";
                 }
                 else
                 {

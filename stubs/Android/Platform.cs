@@ -137,19 +137,25 @@ namespace Xamarin.Forms.Platform.Android
 
         protected void LoadApplication(Application application)
         {
-            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) =>
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(Device, Page.AlertSignalName);
+            MessagingCenter.Subscribe<Page, AlertArguments>(Device, Page.AlertSignalName, (page, alert) =>
                 Console.WriteLine("[alert] " + alert.Title + ": " + alert.Message + " [" + string.Join("] [", new[] { alert.Accept, alert.Cancel }.Where(b => b != null)) + "]"));
             application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) Show(application.MainPage); };
             application.ModalPushed += (s, e) => Show(e.Modal);
             Show(application.MainPage);
         }
 
+        static readonly object Device = new object();
+
         static void Show(Page page)
         {
+            // A page queues its alerts until it is on the platform.
+            page.IsPlatformEnabled = true;
             if (page is NavigationPage navigationPage)
             {
                 navigationPage.Pushed += (s, e) => Show(e.Page);
                 page = navigationPage.CurrentPage;
+                page.IsPlatformEnabled = true;
             }
             Console.WriteLine("[device] shown: " + page.GetType().Name);
             page.SendAppearing();

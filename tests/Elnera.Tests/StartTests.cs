@@ -1,3 +1,4 @@
+using System.IO;
 using Elnera.Views;
 using Xunit;
 
@@ -9,10 +10,29 @@ namespace Elnera.Tests
         public void FreshDeviceShowsSignInWithItsViewModel()
         {
             TestDevice.New();
-            var app = TestDevice.Start();
+            TestDevice.Start();
 
-            var page = Assert.IsType<SignIn>(TestDevice.Shown(app));
+            var page = Assert.IsType<SignIn>(TestDevice.Shown());
             Assert.IsType<UserAuthinticateViewModel>(page.BindingContext);
+        }
+
+        [Fact]
+        public void SignedInStartOpensTheGalleryOnlineOrOfflineWithASavedOfflineUser()
+        {
+            TestDevice.New();
+            TestDevice.Start();
+            TestDevice.SignIn();
+
+            TestDevice.Start();
+            Assert.IsType<GalleryPage>(TestDevice.Shown());
+
+            TestDevice.SetOnline(false);
+            TestDevice.Start();
+            Assert.IsType<GalleryPage>(TestDevice.Shown());
+
+            File.Delete(Path.Combine(TestDevice.BookFolder, "offline.txt"));
+            TestDevice.Start();
+            Assert.IsType<SignIn>(TestDevice.Shown());
         }
     }
 }
