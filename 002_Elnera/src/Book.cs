@@ -384,7 +384,7 @@ namespace Elnera
         bool isDeleting = false;
         async void ExecuteDeleteCommand()
         {
-            var mp = (MainPage)App.Current.MainPage;
+            var mp = App.Current.MainPage;
             bool answer = await mp.DisplayAlert("Delete Book", "Do you want to permanantly Delete this E-Book?", "YES", "NO");
             if (answer == true)
             {

@@ -195,6 +195,7 @@ namespace Elnera
                         {
                             Books = new ObservableCollection<Book>();
                             booklist.ForEach(_ => Books.Add(_));
+                            OnPropertyChanged("Books");
                         }
 
                         IsRefreshing = IsBusy = false;

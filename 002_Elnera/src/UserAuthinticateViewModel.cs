@@ -145,7 +145,7 @@ namespace Elnera
                     }
                     else
                     {
-                        await Application.Current.MainPage.Navigation.PushModalAsync(new GalleryPage());
+                        Application.Current.MainPage = new NavigationPage(new GalleryPage());
                     }
                 }
                 else if (CrossConnectivity.Current.IsConnected == false)

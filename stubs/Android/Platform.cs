@@ -66,7 +66,7 @@ namespace Xamarin.Forms
             public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => 14;
             public Color GetNamedColor(string name) => Color.Default;
             public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new System.Net.Http.HttpClient().GetStreamAsync(uri);
-            public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+            public IIsolatedStorageFile GetUserStoreForApplication() => new DeviceStorage();
             public void OpenUriAction(Uri uri) => Console.WriteLine("[device] open " + uri);
             public void QuitApplication() { }
             public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest();
@@ -76,6 +76,19 @@ namespace Xamarin.Forms
                 Timer timer = null;
                 timer = new Timer(_ => { if (!callback()) timer.Dispose(); }, null, interval, interval);
             }
+        }
+
+        // The app's cache folder, where Forms keeps downloaded images.
+        class DeviceStorage : IIsolatedStorageFile
+        {
+            static string Full(string path) => Path.Combine(Path.GetTempPath(), "elnera-cache", path);
+
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
         }
 
         class DeviceTicker : Ticker

@@ -25,6 +25,7 @@ namespace Elnera.Tests
         static readonly object User = new object();
 
         public static List<AlertArguments> Alerts { get; } = new List<AlertArguments>();
+        public static StringWriter Screen { get; private set; }
         public static bool Answer { get; set; }
 
         public static string FilesFolder => Path.Combine(Environment.GetEnvironmentVariable("HOME"), "Documents");
@@ -44,6 +45,7 @@ namespace Elnera.Tests
             Environment.SetEnvironmentVariable("ELNERA_DEVICE_ACCOUNT", null);
             SetOnline(true);
             Alerts.Clear();
+            Console.SetOut(Screen = new StringWriter());
             MessagingCenter.Unsubscribe<Page, AlertArguments>(User, Page.AlertSignalName);
             MessagingCenter.Subscribe<Page, AlertArguments>(User, Page.AlertSignalName, (page, alert) =>
             {
@@ -125,6 +127,20 @@ namespace Elnera.Tests
         {
             var titleView = NavigationPage.GetTitleView(Shown());
             All<View>(titleView).SelectMany(v => v.GestureRecognizers).OfType<TapGestureRecognizer>().Single().Command.Execute(null);
+        }
+
+        public static DLToolkit.Forms.Controls.FlowListView BookList(Page gallery) =>
+            All<DLToolkit.Forms.Controls.FlowListView>(gallery).Single();
+
+        /// <summary>Taps a book in the gallery's list as often as its gesture needs.</summary>
+        public static void TapBook(Page gallery, string title, int taps = 1)
+        {
+            var list = BookList(gallery);
+            var items = (IList<Book>)list.ItemsSource;
+            var index = items.IndexOf(items.Single(b => b.Title == title));
+            var cell = (ViewCell)((ITemplatedItemsView<Cell>)list).TemplatedItems[index];
+            var tap = cell.View.GestureRecognizers.OfType<TapGestureRecognizer>().Single(g => g.NumberOfTapsRequired == taps);
+            tap.Command.Execute(tap.CommandParameter);
         }
 
         public static void Tap(Page page, string buttonText) =>
