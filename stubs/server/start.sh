@@ -15,6 +15,7 @@ echo $! > "$here/bin/server.pid"
 for _ in $(seq 1 100); do
   if [ -f "$here/bin/cert.pem" ] && (exec 3<>/dev/tcp/127.0.0.1/443) 2>/dev/null; then
     if ! cmp -s "$here/bin/cert.pem" /usr/local/share/ca-certificates/elnera-stand-in.crt; then
+      mkdir -p /usr/local/share/ca-certificates
       cp "$here/bin/cert.pem" /usr/local/share/ca-certificates/elnera-stand-in.crt
       update-ca-certificates > /dev/null 2>&1
     fi
