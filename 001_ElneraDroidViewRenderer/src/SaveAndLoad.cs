@@ -27,7 +27,7 @@ namespace Elnera.Droid
 
         public string GetAppFolderPath()
         {
-            return Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            return GetRootPath();
         }
 
         string BookFolder()
