@@ -22,11 +22,18 @@ namespace Elnera.Example
             return activity;
         }
 
+        /// <summary>The user leaves the app: Android pauses the activity before the process ends.</summary>
+        public static void Leave(FormsAppCompatActivity activity)
+        {
+            activity.GetType().GetMethod("OnPause", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(activity, null);
+        }
+
         public static void Main()
         {
-            LaunchMainActivity();
+            var activity = LaunchMainActivity();
             // The app runs until standard input ends or a line is entered.
             Console.ReadLine();
+            Leave(activity);
         }
     }
 }

@@ -1,11 +1,15 @@
 // Stand-in for Xamarin.Forms.Platform.Android: Forms.Init sets up the stand-in device's platform
 // services and registrations, and the activity's LoadApplication shows the app's pages: it prints a
 // line for each page shown, sends it Appearing, and creates the registered renderer of each element
-// on it. Alerts are printed with their buttons; the user, not the device, answers them.
+// on it; the page it covers gets Disappearing, and the page shown again after a pop gets Appearing.
+// Alerts are printed with their buttons; the user, not the device, answers them. Application.Properties
+// are kept in a file in the app's files folder and saved when the activity pauses.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -36,12 +40,42 @@ namespace Xamarin.Forms
             Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? "/", "Documents"));
             Device.PlatformServices = new DevicePlatformServices();
             DependencyService.Register<ISystemResourcesProvider, DeviceResourcesProvider>();
+            DependencyService.Register<IDeserializer, DeviceProperties>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
         }
 
         class DeviceResourcesProvider : ISystemResourcesProvider
         {
             public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+        }
+
+        // Application.Properties, kept between starts in one file in the app's files folder.
+        class DeviceProperties : IDeserializer
+        {
+            static readonly DataContractSerializer Serializer = new DataContractSerializer(typeof(Dictionary<string, object>));
+
+            static string FileName => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Properties.xml");
+
+            public Task<IDictionary<string, object>> DeserializePropertiesAsync()
+            {
+                if (!File.Exists(FileName))
+                {
+                    return Task.FromResult<IDictionary<string, object>>(new Dictionary<string, object>());
+                }
+                using (var stream = File.OpenRead(FileName))
+                {
+                    return Task.FromResult((IDictionary<string, object>)Serializer.ReadObject(stream));
+                }
+            }
+
+            public Task SerializePropertiesAsync(IDictionary<string, object> properties)
+            {
+                using (var stream = File.Create(FileName))
+                {
+                    Serializer.WriteObject(stream, new Dictionary<string, object>(properties));
+                }
+                return Task.CompletedTask;
+            }
         }
 
         class DevicePlatformServices : IPlatformServices
@@ -144,12 +178,22 @@ namespace Xamarin.Forms.Platform.Android
 
     public class FormsAppCompatActivity : Context
     {
+        Application application;
+        Page shown;
+
         protected virtual void OnCreate(Bundle bundle)
         {
         }
 
+        /// <summary>The user leaves the app: it is sent to sleep, which saves its properties.</summary>
+        protected virtual void OnPause()
+        {
+            application?.SendSleepAsync().Wait();
+        }
+
         protected void LoadApplication(Application application)
         {
+            this.application = application;
             MessagingCenter.Unsubscribe<Page, AlertArguments>(Device, Page.AlertSignalName);
             MessagingCenter.Subscribe<Page, AlertArguments>(Device, Page.AlertSignalName, (page, alert) =>
                 Console.WriteLine("[alert] " + alert.Title + ": " + alert.Message + " [" + string.Join("] [", new[] { alert.Accept, alert.Cancel }.Where(b => b != null)) + "]"));
@@ -160,19 +204,28 @@ namespace Xamarin.Forms.Platform.Android
 
         static readonly object Device = new object();
 
-        static void Show(Page page)
+        void Show(Page page)
         {
             // A page queues its alerts until it is on the platform.
             page.IsPlatformEnabled = true;
             if (page is NavigationPage navigationPage)
             {
                 navigationPage.Pushed += (s, e) => Show(e.Page);
+                navigationPage.Popped += (s, e) => Appear(navigationPage.CurrentPage);
                 page = navigationPage.CurrentPage;
                 page.IsPlatformEnabled = true;
             }
+            Appear(page);
+            CreateRenderers(page);
+        }
+
+        // The page shown covers the one shown before it.
+        void Appear(Page page)
+        {
+            shown?.SendDisappearing();
+            shown = page;
             Console.WriteLine("[device] shown: " + page.GetType().Name);
             page.SendAppearing();
-            CreateRenderers(page);
         }
 
         static void CreateRenderers(Element element)

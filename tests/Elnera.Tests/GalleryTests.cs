@@ -125,6 +125,7 @@ namespace Elnera.Tests
 
             File.WriteAllBytes(Path.Combine(TestDevice.BookFolder, "Sea Stories.zip"), new byte[64]);
             ((NavigationPage)Application.Current.MainPage).PopAsync().Wait();
+            Assert.False(File.Exists(epub));
             TestDevice.TapBook(gallery, "Sea Stories");
             Assert.EndsWith("load file:///android_asset/epub.js-master/reader/indexfilemissing.html", TestDevice.WaitFor(() => TestDevice.Screen.ToString().Contains("indexfilemissing") ? TestDevice.Screen.ToString().TrimEnd() : null));
         }

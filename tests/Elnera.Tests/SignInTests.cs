@@ -44,6 +44,7 @@ namespace Elnera.Tests
             Assert.IsType<SignIn>(TestDevice.Shown());
             Assert.Equal("", SharedSettings.GetAccessToken());
 
+            TestDevice.Leave();
             TestDevice.Start();
             Assert.IsType<SignIn>(TestDevice.Shown());
         }
@@ -99,13 +100,19 @@ namespace Elnera.Tests
         }
 
         [Fact]
-        public void SignInPageSignsInAgainAKnownUserEmail()
+        public void AnOfflineSignInIsSignedInAgainWhenTheAppStartsOnline()
         {
             TestDevice.New();
             TestDevice.Start();
-            Application.Current.Properties["Useremail"] = "social@elnera.example";
+            TestDevice.SignIn();
+            TestDevice.Logout();
+            TestDevice.SetOnline(false);
+            TestDevice.Start();
+            TestDevice.SignIn();
+            TestDevice.Leave();
 
-            Application.Current.MainPage = new SignIn();
+            TestDevice.SetOnline(true);
+            TestDevice.Start();
 
             Assert.NotNull(TestDevice.WaitForPage<GalleryPage>());
         }

@@ -23,6 +23,7 @@ namespace Elnera.Tests
     {
         static readonly IConnectivity MachineNetwork = CrossConnectivity.Current;
         static readonly object User = new object();
+        static Xamarin.Forms.Platform.Android.FormsAppCompatActivity activity;
 
         public static List<AlertArguments> Alerts { get; } = new List<AlertArguments>();
         public static StringWriter Screen { get; private set; }
@@ -70,9 +71,12 @@ namespace Elnera.Tests
         public static App Start()
         {
             NewProcess();
-            Launcher.LaunchMainActivity();
+            activity = Launcher.LaunchMainActivity();
             return (App)Application.Current;
         }
+
+        /// <summary>The user leaves the app, as before the process ends.</summary>
+        public static void Leave() => Launcher.Leave(activity);
 
         public static Page Shown()
         {
