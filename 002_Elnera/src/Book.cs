@@ -35,6 +35,7 @@ namespace Elnera
                 if (title != value)
                 {
                     title = value;
+                    OnPropertyChanged("Title");
                 }
             }
         }
@@ -158,7 +159,8 @@ namespace Elnera
             }
         }
 
-        public static BookDetail _readerBook;
+        [JsonIgnore]
+        public BookDetail _readerBook;
 
         public Book()
         {
@@ -235,7 +237,9 @@ namespace Elnera
             }
             catch (Exception ex)
             {
-
+                IsDownloading = false;
+                DownloadStatusMessage = "Failed";
+                DownloadStatusMessageColor = Color.Red;
             }
 
         }

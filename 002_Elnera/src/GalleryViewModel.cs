@@ -85,7 +85,11 @@ namespace Elnera
             else
             {
                 _booklist = GetBooks();
-                SaveBooksforOfflineReading(_booklist);
+                // A list the shop could not give leaves the saved one as it is.
+                if (_booklist != null)
+                {
+                    SaveBooksforOfflineReading(_booklist);
+                }
             }
 
             if (_booklist != null)
@@ -129,7 +133,7 @@ namespace Elnera
             if (response != null)
             {
                 //de-serialize the JSON string  
-                pBookDetails = JsonConvert.DeserializeObject<List<PurchaseBookDetails>>(response.Content.ReadAsStringAsync().Result);
+                pBookDetails = response.IsSuccessStatusCode ? JsonConvert.DeserializeObject<List<PurchaseBookDetails>>(response.Content.ReadAsStringAsync().Result) : null;
             }
 
             if (pBookDetails != null)
@@ -144,7 +148,7 @@ namespace Elnera
                     if (httpresponse != null)
                     {
                         //de-serialize the JSON string  
-                        _book = JsonConvert.DeserializeObject<BookDetail>(httpresponse.Content.ReadAsStringAsync().Result);
+                        _book = httpresponse.IsSuccessStatusCode ? JsonConvert.DeserializeObject<BookDetail>(httpresponse.Content.ReadAsStringAsync().Result) : null;
                     }
 
                     if (_book != null)
@@ -152,7 +156,7 @@ namespace Elnera
                         var _image = readerBaseUrl + "/images/" + _book.Image;
                         var _fullimage = prdDetail.FullImage;
 
-                        Regex regex = new Regex(@"<a [^>]*href=(?:'(?<href>.*?)')|(?:""(?<href>.*?)"")", RegexOptions.IgnoreCase);
+                        Regex regex = new Regex(@"<a [^>]*href=(?:'(?<href>.*?)'|""(?<href>.*?)"")", RegexOptions.IgnoreCase);
                         _fullimage = regex.Matches(_fullimage)
                            .OfType<Match>()
                            .Select(m => m.Groups["href"].Value)

@@ -9,9 +9,9 @@ namespace Elnera
     public class SaveSettings
     {
         /// <summary>
-        /// The method returns void, so callers cannot await the write or catch its errors.
+        /// Returns the write, so callers can await it and catch its errors.
         /// </summary>
-        public async void SaveUserLogins(PersistedSetting settings)
+        public async Task SaveUserLogins(PersistedSetting settings)
         {
             try
             {

@@ -47,7 +47,15 @@ namespace Elnera
         public bool IsBusy
         {
             get { return isBusy; }
-            set { isBusy = value; FBButtonIsEnable = !isBusy; OnPropertyChanged("IsBusy"); }
+            set
+            {
+                isBusy = value;
+                FBButtonIsEnable = !isBusy;
+                OnPropertyChanged("IsBusy");
+                LoginCommand.ChangeCanExecute();
+                LoginWithFacebookCommand.ChangeCanExecute();
+                LoginWithGoogleCommand.ChangeCanExecute();
+            }
         }
 
         public Command LoginCommand { get; }
@@ -354,7 +362,7 @@ namespace Elnera
 
                     HttpClient client = new HttpClient();
                     var contentType = "application/x-www-form-urlencoded";
-                    var content = new StringContent("username=" + UserName1 + "&password=" + Password1, Encoding.UTF8, contentType);
+                    var content = new StringContent("username=" + userNameEncode + "&password=" + passwordEncode, Encoding.UTF8, contentType);
 
                     HttpResponseMessage response = await client.PostAsync(url, content);
 
@@ -481,7 +489,7 @@ namespace Elnera
                 bool thisDeviceApprove = false;
 
                 string baseUrl = "https://reader.elnera.example".ToString();
-                var url = baseUrl + "/api/Bdetails/GetUserDevices?_useremail=" + userEmail;
+                var url = baseUrl + "/api/Bdetails/GetUserDevices?_useremail=" + WebUtility.UrlEncode(userEmail);
 
                 List<UserDevices> userDevices = new List<UserDevices>();
 
@@ -570,7 +578,7 @@ namespace Elnera
                 
                 HttpResponseMessage response = await client.GetAsync(url);
 
-                if (response != null)
+                if (response.IsSuccessStatusCode)
                 {
                     status = true;
                 }

@@ -18,6 +18,8 @@ var builder = WebApplication.CreateBuilder();
 builder.Logging.ClearProviders();
 builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, 443, o => o.UseHttps(certificate)));
 var app = builder.Build();
+// As a web server does, an error with no body of its own is answered with an HTML page.
+app.UseStatusCodePages("text/html", "<!DOCTYPE html><html><body><h1>Error {0}</h1></body></html>");
 
 User FindUser(string mail) => data.Users.FirstOrDefault(u => string.Equals(u.Mail, mail, StringComparison.OrdinalIgnoreCase));
 
@@ -65,8 +67,10 @@ app.MapGet("/api/Bdetails/GetMemberDetailsForSocialLogin", (string _uname) =>
         : Results.Json(new { UserId = user.Uid, FirstName = user.FirstName, LastName = user.LastName, Email = user.Mail, IsActive = true });
 }).RequireHost("reader.elnera.example");
 
-app.MapGet("/api/v2/get-ebooks-by-email", (string mail) =>
-    Results.Json((FindUser(mail)?.Books ?? new List<string>()).Select(isbn => data.Books.Single(b => b.Isbn == isbn))
+// A member with no books list has no shop account yet.
+app.MapGet("/api/v2/get-ebooks-by-email", (string mail) => FindUser(mail) is { Books: null }
+    ? Results.NotFound()
+    : Results.Json((FindUser(mail)?.Books ?? new List<string>()).Select(isbn => data.Books.Single(b => b.Isbn == isbn))
         .Select(b => new { BookId = b.Isbn, ProductId = b.Isbn, Sku = b.Isbn, Name = b.Title, QtyOrdered = "1", FullImage = b.FullImage, Author = b.Author })))
     .RequireHost("www.bookstore.example");
 

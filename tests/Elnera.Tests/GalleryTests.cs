@@ -45,6 +45,14 @@ namespace Elnera.Tests
             File.Delete(Path.Combine(TestDevice.BookFolder, "offlineBooks.txt"));
             gallery = (GalleryPage)(TestDevice.Start().MainPage as NavigationPage).CurrentPage;
             Assert.StartsWith("You don't have any downloaded books.", Model(gallery).ErrorMessage);
+
+            // The shop answers an error page for a member with no shop account: the gallery opens empty and
+            // keeps what it saved for offline use.
+            TestDevice.SetOnline(true);
+            TestDevice.Logout();
+            gallery = TestDevice.SignIn("fresh@elnera.example", "Fresh+1&2%");
+            Assert.StartsWith("You don't have any downloaded books.", Model(gallery).ErrorMessage);
+            Assert.False(File.Exists(Path.Combine(TestDevice.BookFolder, "offlineBooks.txt")));
         }
 
         [Fact]

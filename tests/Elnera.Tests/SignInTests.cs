@@ -47,6 +47,8 @@ namespace Elnera.Tests
             TestDevice.Leave();
             TestDevice.Start();
             Assert.IsType<SignIn>(TestDevice.Shown());
+            // A password with characters that a form escapes.
+            Assert.NotNull(TestDevice.SignIn("fresh@elnera.example", "Fresh+1&2%"));
         }
 
         [Fact]
