@@ -30,7 +30,7 @@ namespace Elnera.Droid.ViewRenderer
                 webView.Settings.AllowContentAccess = true;
                 webView.Settings.AllowFileAccess = true;
                 webView.Settings.AllowFileAccessFromFileURLs = true;
-                webView.Settings.AllowUniversalAccessFromFileURLs = true;
+                webView.Settings.AllowUniversalAccessFromFileURLs = false;
                 SetNativeControl(webView);
             }
 
@@ -59,7 +59,7 @@ namespace Elnera.Droid.ViewRenderer
                         path = System.IO.Path.ChangeExtension(bookFilePath, ".epub");
                         try
                         {
-                            if (System.IO.File.Exists(path))
+                            if (System.IO.File.Exists(bookFilePath) && System.IO.File.Exists(path))
                             {
                                 System.IO.File.Delete(path);
                             }
@@ -69,6 +69,8 @@ namespace Elnera.Droid.ViewRenderer
                         catch (System.Exception ex)
                         {
                             var message = ex.Message;
+                            if (!System.IO.File.Exists(path))
+                                path = string.Empty;
                         }
                     }
                     else
@@ -77,7 +79,7 @@ namespace Elnera.Droid.ViewRenderer
                     }
                 }
 
-                if(string.IsNullOrEmpty(uri))
+                if(string.IsNullOrEmpty(path))
                     Control.LoadUrl("file:///android_asset/epub.js-master/reader/indexfilemissing.html");
                 else
                 {
@@ -93,7 +95,8 @@ namespace Elnera.Droid.ViewRenderer
 
                     var reset = new System.Threading.ManualResetEvent(false);
                     string response = "";
-                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                    // The page loads after this returns: its functions are defined once it has finished.
+                    Control.SetWebViewClient(new PageFinishedCallback(() =>
                     {
                         Control?.EvaluateJavascript(JavaScriptFunction, new JavascriptCallback(r =>
                         {
@@ -105,7 +108,7 @@ namespace Elnera.Droid.ViewRenderer
                             response = r;
                             reset.Set();
                         }));
-                    });
+                    }));
                 }
             }
         }
@@ -135,6 +138,21 @@ namespace Elnera.Droid.ViewRenderer
             {
                 Control.LoadUrl(string.Format("javascript: {0}", script));
             }
+        }
+    }
+
+    class PageFinishedCallback : WebViewClient
+    {
+        private Action _callback;
+
+        public PageFinishedCallback(Action callback)
+        {
+            _callback = callback;
+        }
+
+        public override void OnPageFinished(WebView view, string url)
+        {
+            _callback?.Invoke();
         }
     }
 

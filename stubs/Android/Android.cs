@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android and Java.Lang: the Android types that the head calls. The WebView has no
-// browser engine; it prints each URL it loads and each script it is asked to evaluate.
+// browser engine; it prints each URL it loads, when the page has loaded (a moment later, as a page
+// does, then its client hears of it), and each script it is asked to evaluate with the page it runs in.
 using System;
 
 namespace Java.Lang
@@ -68,25 +69,42 @@ namespace Android.Webkit
         public bool AllowUniversalAccessFromFileURLs { get; set; }
     }
 
+    public class WebViewClient : Java.Lang.Object
+    {
+        public virtual void OnPageFinished(WebView view, string url)
+        {
+        }
+    }
+
     public class WebView : Java.Lang.Object
     {
+        WebViewClient client;
+
         public WebView(Android.Content.Context context)
         {
         }
 
         public WebSettings Settings { get; } = new WebSettings();
 
-        public string Url { get; private set; }
+        /// <summary>The page shown, in which scripts run; a new one replaces it once it has loaded.</summary>
+        public string Url { get; private set; } = "about:blank";
+
+        public void SetWebViewClient(WebViewClient client) => this.client = client;
 
         public void LoadUrl(string url)
         {
-            Url = url;
             Console.WriteLine("[WebView] load " + url);
+            System.Threading.Tasks.Task.Delay(100).ContinueWith(_ =>
+            {
+                Url = url;
+                Console.WriteLine("[WebView] page finished " + url);
+                client?.OnPageFinished(this, url);
+            });
         }
 
         public void EvaluateJavascript(string script, IValueCallback resultCallback)
         {
-            Console.WriteLine("[WebView] evaluate " + script);
+            Console.WriteLine("[WebView] evaluate in " + Url + ": " + script);
         }
 
         public void RemoveJavascriptInterface(string name)

@@ -1,9 +1,12 @@
+using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Elnera.Views;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace Elnera.Tests
@@ -120,10 +123,11 @@ namespace Elnera.Tests
             {
                 Assert.Equal("application/epub+zip", new StreamReader(archive.GetEntry("mimetype").Open()).ReadToEnd());
             }
-            var screen = TestDevice.Screen.ToString();
-            Assert.Contains("load file:///android_asset/epub.js-master/reader/index.html", screen);
-            Assert.Contains("LoadEpub('" + epub + "')", screen);
-            Assert.Contains("function SetHeight()", screen);
+            // The reader's functions are defined in the page once it has loaded, not in the one it replaces.
+            var inReader = "evaluate in file:///android_asset/epub.js-master/reader/index.html: ";
+            int Count(string text) => Regex.Matches(TestDevice.Screen.ToString(), Regex.Escape(text)).Count;
+            Assert.True(TestDevice.WaitFor(() => Count(inReader + "function invokeCSharpAction(){LoadEpub('" + epub + "')}") == 1));
+            Assert.True(TestDevice.WaitFor(() => Count(inReader + "function SetHeight()") == 1));
             var reader = Path.Combine(System.AppContext.BaseDirectory, "Assets", "epub.js-master", "reader");
             foreach (var script in Regex.Matches(File.ReadAllText(Path.Combine(reader, "index.html")), "<script src=\"([^\"]+)\"").Select(m => m.Groups[1].Value))
             {
@@ -131,11 +135,18 @@ namespace Elnera.Tests
             }
             Assert.True(File.Exists(Path.Combine(reader, "indexfilemissing.html")));
 
+            // Android makes the reader's view anew: the book renamed at the first open is opened again.
+            var view = TestDevice.All<Elnera.CustomControls.HybridEpubView>(TestDevice.Shown()).Single();
+            var renderer = (IVisualElementRenderer)Activator.CreateInstance(Registrar.Registered.GetHandlerType(view.GetType()), Forms.Context);
+            renderer.SetElement(view);
+            Assert.True(File.Exists(epub));
+            Assert.True(TestDevice.WaitFor(() => Count(inReader + "function invokeCSharpAction(){LoadEpub('" + epub + "')}") == 2));
+
             File.WriteAllBytes(Path.Combine(TestDevice.BookFolder, "Sea Stories.zip"), new byte[64]);
             ((NavigationPage)Application.Current.MainPage).PopAsync().Wait();
             Assert.False(File.Exists(epub));
             TestDevice.TapBook(gallery, "Sea Stories");
-            Assert.EndsWith("load file:///android_asset/epub.js-master/reader/indexfilemissing.html", TestDevice.WaitFor(() => TestDevice.Screen.ToString().Contains("indexfilemissing") ? TestDevice.Screen.ToString().TrimEnd() : null));
+            Assert.EndsWith("page finished file:///android_asset/epub.js-master/reader/indexfilemissing.html", TestDevice.WaitFor(() => TestDevice.Screen.ToString().Contains("finished file:///android_asset/epub.js-master/reader/indexfilemissing") ? TestDevice.Screen.ToString().TrimEnd() : null));
         }
 
         [Theory]
