@@ -20,7 +20,7 @@ namespace Elnera
         private GalleryViewModel gvm;
         public Command ViewDownloadCommand { get; }
 
-        public static string readerBaseUrl = "https://reader.bookstore.example".ToString();
+        public static string readerBaseUrl = Constants.ReaderBaseUrl;
 
         public string BookId { get; set; }
 
@@ -224,7 +224,7 @@ namespace Elnera
             }
         }
 
-        async System.Threading.Tasks.Task DownloadEpubFile()
+        async Task DownloadEpubFile()
         {
             try
             {
@@ -245,17 +245,15 @@ namespace Elnera
         }
 
 
-        async Task DownloadBook(string iSBN)
+        async Task DownloadBook(string isbn)
         {
             try
             {
                 IsDownloading = true;
                 IsDeleting = false;
 
-                string ISBN = iSBN.ToString();
-                string readerBaseUrl = "https://reader.bookstore.example".ToString();
                 //Get Book Detail using the ISBN
-                string webServ_String = readerBaseUrl + "/api/Bdetails/GetBookByISBN?_isbn=" + ISBN;
+                string webServ_String = readerBaseUrl + "/api/Bdetails/GetBookByISBN?_isbn=" + isbn;
                 var client = new HttpClient();
                 var response1 = await client.GetAsync(webServ_String);
 
@@ -305,7 +303,7 @@ namespace Elnera
                             }
                         }
 
-                        BookHistory bookhistory = new BookHistory{ ISBN = ISBN, FileExt = fileExt };
+                        BookHistory bookhistory = new BookHistory{ ISBN = isbn, FileExt = fileExt };
                         string foldPath = DependencyService.Get<ISaveAndLoad>().GetAppFolderPath();
                         IFileSystem fileSys = FileSystem.Current;
                         IFolder _rootFolder = fileSys.GetFolderFromPathAsync(foldPath).Result;

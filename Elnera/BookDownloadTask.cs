@@ -25,7 +25,7 @@ namespace Elnera
                     // For example, ISBN 123 and title Foo give
                     // ReaderBaseUrl/contents/files/PublicLibrary/123/Foo.zip. AbsoluteUri escapes
                     // any spaces in the title.
-                    var urlToDownload = new Uri(Constants.ReaderBaseUrl.ToString() + "/contents/files/PublicLibrary/" + bookToDownload.ISBN + "/" + bookToDownload.Title + ".zip");
+                    var urlToDownload = new Uri(Constants.ReaderBaseUrl + "/contents/files/PublicLibrary/" + bookToDownload.ISBN + "/" + bookToDownload.Title + ".zip");
                     DependencyService.Get<ISaveAndLoad>().DownLoadFile(bookToDownload.Title + ".zip",urlToDownload.AbsoluteUri, bookToDownload.ISBN);
                 }
 

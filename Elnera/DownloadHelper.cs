@@ -18,7 +18,7 @@ namespace Elnera
                 {
                     // BaseAddress lets urlToDownload be a path on the reader server. An absolute
                     // URL overrides it.
-                    client.BaseAddress = new Uri(Constants.ReaderBaseUrl.ToString());
+                    client.BaseAddress = new Uri(Constants.ReaderBaseUrl);
                     client.DefaultRequestHeaders.Accept.Clear();
                     var dataBytes = await client.GetByteArrayAsync(urlToDownload);
                     return dataBytes;
@@ -43,7 +43,7 @@ namespace Elnera
             {
                 try
                 {
-                    client.BaseAddress = new Uri(Constants.ReaderBaseUrl.ToString());
+                    client.BaseAddress = new Uri(Constants.ReaderBaseUrl);
                     // ResponseHeadersRead returns once the headers arrive, so the body can be read
                     // and reported in chunks.
                     using (var response = await client.GetAsync(urlToDownload, HttpCompletionOption.ResponseHeadersRead))
@@ -103,7 +103,7 @@ namespace Elnera
         /// This is a fraction, not a percent: 2048 of 4096 gives 0.5. A TotalBytes of 0 gives NaN
         /// or infinity.
         /// </summary>
-        public float PercentComplete => (float)BytesReceived / (float)TotalBytes;
+        public float PercentComplete => (float)BytesReceived / TotalBytes;
 
         public string Filename { get; private set; }
         /// <summary>

@@ -23,8 +23,8 @@ namespace Elnera
         //Variables
         private bool isBusy = false;
         private bool _isRefreshing;
-        readonly string baseUrl = "https://www.bookstore.example/".ToString();
-        readonly string readerBaseUrl = "https://reader.bookstore.example".ToString();
+        readonly string baseUrl = Constants.BaseURL;
+        readonly string readerBaseUrl = Constants.ReaderBaseUrl;
 
 
         //Properties

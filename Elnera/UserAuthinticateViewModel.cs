@@ -357,7 +357,7 @@ namespace Elnera
                     string userNameEncode = WebUtility.UrlEncode(UserName1);
                     string passwordEncode = WebUtility.UrlEncode(Password1);
 
-                    string baseUrl = "https://www.elnera.example".ToString();
+                    string baseUrl = "https://www.elnera.example";
                     string url = baseUrl + "/api/v2/user/login";
 
                     HttpClient client = new HttpClient();
@@ -488,7 +488,7 @@ namespace Elnera
 
                 bool thisDeviceApprove = false;
 
-                string baseUrl = "https://reader.elnera.example".ToString();
+                string baseUrl = "https://reader.elnera.example";
                 var url = baseUrl + "/api/Bdetails/GetUserDevices?_useremail=" + WebUtility.UrlEncode(userEmail);
 
                 List<UserDevices> userDevices = new List<UserDevices>();
@@ -573,7 +573,7 @@ namespace Elnera
                 jsonData = JsonConvert.SerializeObject(usrdevices);
                 var base64text = System.Convert.ToBase64String(Encoding.UTF8.GetBytes(jsonData));
 
-                string baseUrl = "https://reader.elnera.example".ToString();
+                string baseUrl = "https://reader.elnera.example";
                 string url = baseUrl + "/api/Bdetails/SaveDeviceDetails?stream=" + base64text;
                 
                 HttpResponseMessage response = await client.GetAsync(url);
@@ -604,7 +604,7 @@ namespace Elnera
                 User _user = null;
                 string useremail = WebUtility.UrlEncode(email);
 
-                string baseUrl = "https://reader.elnera.example".ToString();
+                string baseUrl = "https://reader.elnera.example";
                 string url = baseUrl + "/api/Bdetails/GetMemberDetailsForSocialLogin?_uname=" + useremail;
 
                 HttpClient client = new HttpClient();

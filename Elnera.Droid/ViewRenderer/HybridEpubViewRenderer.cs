@@ -128,8 +128,7 @@ namespace Elnera.Droid.ViewRenderer
 
         int ConvertPixelsToDp(float pixelValue)
         {
-            var dp = (int)((pixelValue) / Resources.DisplayMetrics.Density);
-            return dp;
+            return (int)(pixelValue / Resources.DisplayMetrics.Density);
         }
 
         void InjectJS(string script)
