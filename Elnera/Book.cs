@@ -365,9 +365,8 @@ namespace Elnera
                     IsDownloading = false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string strMsg = ex.Message;
                 DownloadStatus = "There was a problem connecting to the server. Please try again.";
                 IsDownloading = false;
                 IsDeleting = false;
@@ -390,14 +389,10 @@ namespace Elnera
             bool answer = await mp.DisplayAlert("Delete Book", "Do you want to permanantly Delete this E-Book?", "YES", "NO");
             if (answer == true)
             {
-                var _isbn = this.ISBN;
-                var _title = this.Title;
-                var _vendorKey = this.VendorKey;
-
                 DependencyService.Get<ISaveAndLoad>().DeleteAllEpubs();
-                if (IsPlainFileName(_title))
+                if (IsPlainFileName(Title))
                 {
-                    DependencyService.Get<ISaveAndLoad>().DeleteEncryptedEBook(_title);
+                    DependencyService.Get<ISaveAndLoad>().DeleteEncryptedEBook(Title);
                 }
 
                 IsDownloading = false;

@@ -19,8 +19,8 @@ namespace Elnera
             {
                 // The archive is saved as the book title plus ".zip". A book already on the device
                 // is skipped.
-                var ret = DependencyService.Get<ISaveAndLoad>().IsDownloaded(bookToDownload.Title + ".zip");
-                if (!ret)
+                var isDownloaded = DependencyService.Get<ISaveAndLoad>().IsDownloaded(bookToDownload.Title + ".zip");
+                if (!isDownloaded)
                 {
                     // For example, ISBN 123 and title Foo give
                     // ReaderBaseUrl/contents/files/PublicLibrary/123/Foo.zip. AbsoluteUri escapes

@@ -20,8 +20,7 @@ namespace Elnera
                     // URL overrides it.
                     client.BaseAddress = new Uri(Constants.ReaderBaseUrl);
                     client.DefaultRequestHeaders.Accept.Clear();
-                    var dataBytes = await client.GetByteArrayAsync(urlToDownload);
-                    return dataBytes;
+                    return await client.GetByteArrayAsync(urlToDownload);
                 }
             }
             catch (Exception ee)

@@ -31,9 +31,8 @@ namespace Elnera
             {
                 CrossDownloadManager.Current.Start(File, mobileNetworkAllowed);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-               var p= e.Message; 
             }
         }
         public void AbortDownloading()

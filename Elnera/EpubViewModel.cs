@@ -15,16 +15,15 @@ namespace Elnera
 
             Byte[] data = LoadEPubData(title);
 
-            string str = "1qaz2wsx3edc4rfv";
-            byte[] iv = Convert.FromBase64String(str);
+            byte[] iv = Convert.FromBase64String("1qaz2wsx3edc4rfv");
 
-            Byte[] bjt = Crypto.DecryptFile(data, vendorKey, iv);
+            Byte[] decrypted = Crypto.DecryptFile(data, vendorKey, iv);
 
-            if (bjt != null)
+            if (decrypted != null)
             {
                 //write decrypted data to storage
                 title = title.Replace(' ', '_') + "_dec";
-                DependencyService.Get<ISaveAndLoad>().SaveDecryptedFile(title, bjt);
+                DependencyService.Get<ISaveAndLoad>().SaveDecryptedFile(title, decrypted);
                 sURL = title + ".zip";
             }
 

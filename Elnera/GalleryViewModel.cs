@@ -98,7 +98,7 @@ namespace Elnera
                 {
 
                     Books = new ObservableCollection<Book>();
-                    _booklist.ForEach(_ => Books.Add(_));
+                    _booklist.ForEach(book => Books.Add(book));
                     ErrorMessage = string.Empty;
                     IsVisibleNoBook = false;
 
@@ -198,7 +198,7 @@ namespace Elnera
                         if (booklist != null)
                         {
                             Books = new ObservableCollection<Book>();
-                            booklist.ForEach(_ => Books.Add(_));
+                            booklist.ForEach(book => Books.Add(book));
                             OnPropertyChanged("Books");
                         }
 
@@ -217,8 +217,7 @@ namespace Elnera
 
         public async Task<List<Book>> GetBookList()
         {
-            List<Book> _booklist = GetBooks();
-            return _booklist;
+            return GetBooks();
         }
 
         public async void SaveBooksforOfflineReading(List<Book> _booklist)

@@ -166,9 +166,8 @@ namespace Elnera
 
                 IsBusy = false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var exceptionMsg = ex.Message;
                 IsBusy = false;
                 ErrorMessage = "Invalid username or password";
             }
@@ -215,9 +214,7 @@ namespace Elnera
                             data.Picture = facebookProfile.Picture?.Data.Url;
                             data.Name = facebookProfile.FirstName + " " + facebookProfile.LastName;
 
-                            User _user = new User();
-
-                            _user = await GetUserForSocialLogin(facebookProfile.Email);
+                            User _user = await GetUserForSocialLogin(facebookProfile.Email);
 
                             if (_user != null)
                             {
@@ -259,9 +256,8 @@ namespace Elnera
                 await _facebookService.RequestUserDataAsync(fbRequestFields, fbPermisions, FacebookPermissionType.Read);
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var exceptionMsg = ex.Message;
             }
         }
 
@@ -299,9 +295,7 @@ namespace Elnera
                             data.Name = e.Data.Name;
                             string loggedinUserEmail = e.Data.Email;
 
-                            User _user = new User();
-
-                            _user = await GetUserForSocialLogin(loggedinUserEmail);
+                            User _user = await GetUserForSocialLogin(loggedinUserEmail);
 
                             if (_user != null)
                             {
@@ -339,9 +333,8 @@ namespace Elnera
 
                 await _googleService.LoginAsync();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var exceptionMsg = ex.Message;
             }
         }
 
@@ -352,10 +345,8 @@ namespace Elnera
             {
                 if (UserName != string.Empty && password != string.Empty)
                 {
-                    string UserName1 = userName.Trim();
-                    string Password1 = password.Trim();
-                    string userNameEncode = WebUtility.UrlEncode(UserName1);
-                    string passwordEncode = WebUtility.UrlEncode(Password1);
+                    string userNameEncode = WebUtility.UrlEncode(userName.Trim());
+                    string passwordEncode = WebUtility.UrlEncode(password.Trim());
 
                     string baseUrl = "https://www.elnera.example";
                     string url = baseUrl + "/api/v2/user/login";
@@ -491,13 +482,11 @@ namespace Elnera
                 string baseUrl = "https://reader.elnera.example";
                 var url = baseUrl + "/api/Bdetails/GetUserDevices?_useremail=" + WebUtility.UrlEncode(userEmail);
 
-                List<UserDevices> userDevices = new List<UserDevices>();
-
                 HttpResponseMessage response = await client.GetAsync(url);
 
                 if (response != null)
                 {
-                    userDevices = JsonConvert.DeserializeObject<List<UserDevices>>(response.Content.ReadAsStringAsync().Result);
+                    var userDevices = JsonConvert.DeserializeObject<List<UserDevices>>(response.Content.ReadAsStringAsync().Result);
                     if (userDevices != null && userDevices.Count > 0)
                     {
                         string masterDeviceID = DependencyService.Get<ISaveAndLoad>().GetDeviceID();
@@ -541,9 +530,8 @@ namespace Elnera
                 }
                 return thisDeviceApprove;
             }
-            catch(Exception ex)
+            catch(Exception)
             {
-                var exmessage = ex.Message;
                 return false;
             }
         }
@@ -585,9 +573,8 @@ namespace Elnera
 
                 return status;
             }
-            catch(Exception ex)
+            catch(Exception)
             {
-                var exmessage = ex.Message;
                 return false;
             }
         }
@@ -613,7 +600,6 @@ namespace Elnera
 
                 if (response != null)
                 {
-                    _user = new User();
                     string responseFromServer = response.Content.ReadAsStringAsync().Result;
 
                     _user = JsonConvert.DeserializeObject<User>(responseFromServer,
@@ -624,9 +610,8 @@ namespace Elnera
 
                 return _user;
             }
-            catch(Exception ex)
+            catch(Exception)
             {
-                var exmessage = ex.Message;
                 return null;
             }
         }

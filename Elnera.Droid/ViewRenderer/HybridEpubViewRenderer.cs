@@ -37,8 +37,7 @@ namespace Elnera.Droid.ViewRenderer
             if (e.OldElement != null)
             {
                 Control.RemoveJavascriptInterface("jsBridge");
-                var hybridWebView = e.OldElement;
-                hybridWebView.Cleanup();
+                e.OldElement.Cleanup();
             }
 
             if (e.NewElement != null)
@@ -66,9 +65,8 @@ namespace Elnera.Droid.ViewRenderer
                             
                             System.IO.File.Move(bookFilePath, path);
                         }
-                        catch (System.Exception ex)
+                        catch (System.Exception)
                         {
-                            var message = ex.Message;
                             if (!System.IO.File.Exists(path))
                                 path = string.Empty;
                         }

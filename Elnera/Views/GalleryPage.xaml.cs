@@ -21,14 +21,12 @@ namespace Elnera.Views
                 {
                     try
                     {
-                        var e = sender;
-
-                        string currentBookIsbn = e.ISBN;
+                        string currentBookIsbn = sender.ISBN;
 
                         var currentBook = galleryViewModel.Books
                            .FirstOrDefault(f => f.ISBN == currentBookIsbn);
 
-                        switch (e.status)
+                        switch (sender.status)
                         {
                             case "COMPLETED":
 
@@ -81,14 +79,12 @@ namespace Elnera.Views
                 {
                     try
                     {
-                        var e = sender;
-
-                        string currentBookIsbn = e.ISBN;
+                        string currentBookIsbn = sender.ISBN;
 
                         var currentBook = galleryViewModel.Books
                            .FirstOrDefault(f => f.ISBN == currentBookIsbn);
 
-                        currentBook.DownloadingProgress = e.Progress;
+                        currentBook.DownloadingProgress = sender.Progress;
                     }
 
                     catch (Exception)

@@ -20,8 +20,6 @@ namespace Elnera.Views
         public SignIn()
         {
 		    InitializeComponent();
-            _ = CrossConnectivity.Current.IsConnected;
-            var sharedsettings = new SharedSettings();
         
 
             BindingContext = uavm = new UserAuthinticateViewModel();
@@ -37,7 +35,6 @@ namespace Elnera.Views
         async void AutoSignIn(string email)
         {
             uavm.IsBusy = true;
-            User uservalue = new User();
 
             UserAuthinticateViewModel user = new UserAuthinticateViewModel();
             var confirmeduser = await user.GetUserForSocialLogin(email);
