@@ -36,9 +36,8 @@ namespace Elnera
             uavm = new UserAuthinticateViewModel();
             
             var AcccessToken = SharedSettings.GetAccessToken();
-            var Media = SharedSettings.GetLastLoggedInMedia();
             var Email = SharedSettings.GetLastLoggedInUserEmail();
-            User Object = new User();
+            User offlineUser = new User();
 
 
             if (!String.IsNullOrEmpty(AcccessToken))//If their is access token
@@ -52,24 +51,24 @@ namespace Elnera
                         IFolder rootFolder = FileSystem.Current.GetFolderFromPathAsync(path).Result;
 
                         IFolder folder = Task.Run(async () => await rootFolder.CreateFolderAsync("BookFolder", CreationCollisionOption.OpenIfExists)).Result;
-                        ExistenceCheckResult knowthis = Task.Run(async () => await folder.CheckExistsAsync("offline.txt")).Result;
+                        ExistenceCheckResult existenceCheck = Task.Run(async () => await folder.CheckExistsAsync("offline.txt")).Result;
 
-                        if (knowthis == ExistenceCheckResult.FileExists)
+                        if (existenceCheck == ExistenceCheckResult.FileExists)
                         {
                             var  iFile = Task.Run(async () => await folder.GetFileAsync("offline.txt")).Result;
 
                             string data = iFile.ReadAllTextAsync().Result;
-                            Object = JsonConvert.DeserializeObject<User>(data);
+                            offlineUser = JsonConvert.DeserializeObject<User>(data);
                         }
-                        if (knowthis == ExistenceCheckResult.NotFound)
+                        if (existenceCheck == ExistenceCheckResult.NotFound)
                         {
-                            Object = null;
+                            offlineUser = null;
                         }
 
 
-                        if (Object != null && !String.IsNullOrEmpty(Object.Email))
+                        if (offlineUser != null && !String.IsNullOrEmpty(offlineUser.Email))
                         {
-                            Application.Current.Properties["Useremail"] = Object.Email;
+                            Application.Current.Properties["Useremail"] = offlineUser.Email;
                             MainPage = new NavigationPage(new GalleryPage());
 
                         }

@@ -16,19 +16,19 @@ namespace Elnera
             try
             {
                 // Only name and value are copied, so the file always holds internal_id 0.
-                var dateFile = new PersistedSetting();
+                var copy = new PersistedSetting();
                 // A setting with no name writes nothing.
                 if (settings.name != null)
                 {
-                    dateFile.name = settings.name;
-                    dateFile.value = settings.value;
+                    copy.name = settings.name;
+                    copy.value = settings.value;
                     var rootPath = DependencyService.Get<ISaveAndLoad>().GetRootPath();
                     var rootfolder = FileSystem.Current.GetFolderFromPathAsync(rootPath).Result;
                     var folder = await rootfolder.CreateFolderAsync("BookFolder", CreationCollisionOption.OpenIfExists);
                     // ReplaceExisting keeps one setting in the file, and each save overwrites the
                     // last.
                     var file = await folder.CreateFileAsync("userlogins.txt", CreationCollisionOption.ReplaceExisting);
-                    var content = JsonConvert.SerializeObject(dateFile);
+                    var content = JsonConvert.SerializeObject(copy);
                     await file.WriteAllTextAsync(content);
                 }
                
@@ -45,7 +45,7 @@ namespace Elnera
         /// </summary>
         public  async Task<PersistedSetting> GetUserLogings()
         {
-            var dateFile = new PersistedSetting();
+            var setting = new PersistedSetting();
             try
             {
                 var rootPath = DependencyService.Get<ISaveAndLoad>().GetRootPath();
@@ -60,12 +60,12 @@ namespace Elnera
                         {
                             var file = await folder.GetFileAsync("userlogins.txt");
                             var content = file.ReadAllTextAsync().Result;
-                            dateFile = JsonConvert.DeserializeObject<PersistedSetting>(content);
+                            setting = JsonConvert.DeserializeObject<PersistedSetting>(content);
                             break;
                         }
                     case ExistenceCheckResult.NotFound:
                         {
-                            dateFile = new PersistedSetting();
+                            setting = new PersistedSetting();
                             break;
                         }
                 }
@@ -73,9 +73,9 @@ namespace Elnera
             }
             catch (Exception)
             {
-                dateFile = new PersistedSetting();
+                setting = new PersistedSetting();
             }
-            return dateFile;
+            return setting;
         }
     }
 }

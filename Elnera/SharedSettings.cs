@@ -15,7 +15,7 @@ namespace Elnera
         /// These strings are the stored name column. Renaming one leaves the existing rows unread.
         /// </summary>
         private const string AccessTokenSettingName = "Isloggedin";
-        private const string LastLoggedInTokenSettingName = "LastLoggedInUsing";
+        private const string LastLoggedInMediaSettingName = "LastLoggedInUsing";
         private const string LastLoggedInUserEmailSettingName = "LastLoggedInUserEmail";
         private static PersistedSetting accessTokenSetting;
         private static Dictionary<string, PersistedSetting> AllPersistedSettings = new Dictionary<string, PersistedSetting>();
@@ -32,11 +32,11 @@ namespace Elnera
         }
         public static void SetLastLoggedInMedia(string value)
         {
-            SetSetting(value, LastLoggedInTokenSettingName);
+            SetSetting(value, LastLoggedInMediaSettingName);
         }
         public static string GetLastLoggedInMedia()
         {
-            return GetSetting(LastLoggedInTokenSettingName);
+            return GetSetting(LastLoggedInMediaSettingName);
         }
         public static void SetLastLoggedInUserEmail(string value)
         {
@@ -113,7 +113,7 @@ namespace Elnera
             // Each lookup blocks on Result. A name with no row is cached as a null entry.
             var database = App.Database;
             AllPersistedSettings.Add(AccessTokenSettingName, database.GetPersistedSettingByName(AccessTokenSettingName).Result);
-            AllPersistedSettings.Add(LastLoggedInTokenSettingName, database.GetPersistedSettingByName(LastLoggedInTokenSettingName).Result);
+            AllPersistedSettings.Add(LastLoggedInMediaSettingName, database.GetPersistedSettingByName(LastLoggedInMediaSettingName).Result);
             AllPersistedSettings.Add(LastLoggedInUserEmailSettingName, database.GetPersistedSettingByName(LastLoggedInUserEmailSettingName).Result);
             LoadedFromDb = true;
         }

@@ -83,7 +83,6 @@ namespace Elnera.Droid.ViewRenderer
                 {
                     Control.LoadUrl("file:///android_asset/epub.js-master/reader/index.html");
                     var metrics = Resources.DisplayMetrics;
-                    var pixelwidth = ConvertPixelsToDp(metrics.WidthPixels);
                     var pixelHeight = ConvertPixelsToDp(metrics.HeightPixels);
 
                     string JavaScriptFunctionForHeight = "function SetHeight(){" + "document.getElementById('main').style.height = \"" 
