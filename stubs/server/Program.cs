@@ -61,7 +61,7 @@ app.MapGet("/api/Bdetails/SaveDeviceDetails", (string stream) =>
 
 app.MapGet("/api/Bdetails/GetMemberDetailsForSocialLogin", (string _uname) =>
 {
-    var user = data.SocialMembers.Contains(_uname, StringComparer.OrdinalIgnoreCase) ? FindUser(_uname) : null;
+    var user = FindUser(_uname);
     return user == null
         ? Results.Content("null", "application/json")
         : Results.Json(new { UserId = user.Uid, FirstName = user.FirstName, LastName = user.LastName, Email = user.Mail, IsActive = true });
@@ -130,7 +130,6 @@ X509Certificate2 LoadOrMakeCertificate(string pemPath)
 class Data
 {
     public List<User> Users { get; set; }
-    public List<string> SocialMembers { get; set; }
     public List<Book> Books { get; set; }
     public List<Device> Devices { get; set; }
 }

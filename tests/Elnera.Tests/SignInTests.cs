@@ -106,11 +106,11 @@ namespace Elnera.Tests
         {
             TestDevice.New();
             TestDevice.Start();
-            TestDevice.SignIn();
+            TestDevice.SignIn("fresh@elnera.example", "Fresh+1&2%");
             TestDevice.Logout();
             TestDevice.SetOnline(false);
             TestDevice.Start();
-            TestDevice.SignIn();
+            TestDevice.SignIn("fresh@elnera.example", "Fresh+1&2%");
             TestDevice.Leave();
 
             TestDevice.SetOnline(true);
